@@ -28,6 +28,7 @@ namespace SoltaRia.AEM.Domain
             // last name is filled.
             Name = LastName = Strings.NewAuthor;
             Books = new ObservableCollection<Book>();
+            Books.CollectionChanged += Books_CollectionChanged;
         }
 
         /// <summary>

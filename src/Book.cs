@@ -62,10 +62,11 @@ namespace SoltaRia.AEM.Domain
             Tags = new ObservableCollection<Tag>();
             BookFiles = new ObservableCollection<BookFile>();
 
-            // The handlers are attached to these collection instances only; if Genres, Tags or
-            // BookFiles is later assigned a different collection, the new one has no handler and
-            // its changes raise no notification for the derived lines.
+            // The handlers are attached to these collection instances only; if Genres, Authors,
+            // Tags or BookFiles is later assigned a different collection, the new one has no
+            // handler and its changes raise no notification for the derived lines.
             Genres.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Genres_CollectionChanged);
+            Authors.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Authors_CollectionChanged);
             Tags.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Tags_CollectionChanged);
             BookFiles.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(BookFiles_CollectionChanged);
         }
@@ -1265,7 +1266,7 @@ namespace SoltaRia.AEM.Domain
             RaisePropertyChanged("Extension");
             RaisePropertyChanged("DimensionString");
             RaisePropertyChanged("WeightString");
-            RaisePropertyChanged("GenreLine");
+            RaisePropertyChanged("GenresLine");
             RaisePropertyChanged("TagsLine");
         }
         #endregion

@@ -30,6 +30,7 @@ namespace SoltaRia.AEM.Domain
 			// A new drive gets a key before it is ever saved; when a row is loaded, Entity
 			// Framework sets DriveId again from the stored value.
 			DriveId = Guid.NewGuid();
+			PropertyChanged += Drive_PropertyChanged;
 		}
 
         private void Drive_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

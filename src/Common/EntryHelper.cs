@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
-using WpfApplicationFramework.Tracking.Events;
 
 namespace SoltaRia.AEM.Domain.Common {
     public class EntryHelper {
