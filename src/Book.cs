@@ -1276,9 +1276,9 @@ namespace SoltaRia.AEM.Domain
         /// <summary>
         /// The result is ChangeTracker.HasChanges for the whole context, so pending changes on any
         /// other tracked entity also count, and a book the context does not track (Detached) always
-        /// counts as changed. For Modified entries of the book and of its BookFull, it also calls
-        /// EntryHelper.CheckIfPropertiesChanged, but the returned value comes only from the tracker
-        /// and the Detached check.
+        /// counts as changed. For Modified entries of the book and of its BookFull, it first calls
+        /// EntryHelper.CheckIfPropertiesChanged, so a value set back to its original no longer
+        /// counts when the tracker is asked.
         /// </summary>
         public bool HasChanges(DbContext context)
         {
@@ -1290,7 +1290,6 @@ namespace SoltaRia.AEM.Domain
             var entry = context.Entry(this);
             var entryBookFull=this.BookFull!=null ? context.Entry(this.BookFull) : null;
 
-            var retVal = context.ChangeTracker.HasChanges();
             if (entry.State == EntityState.Modified)
             {
                 EntryHelper.CheckIfPropertiesChanged(entry);
@@ -1303,6 +1302,8 @@ namespace SoltaRia.AEM.Domain
                     EntryHelper.CheckIfPropertiesChanged(entryBookFull);
                 }
             }
+
+            var retVal = context.ChangeTracker.HasChanges();
 
             if (entry.State == EntityState.Detached)
             {
