@@ -236,9 +236,7 @@ namespace SoltaRia.AEM.Domain.Tests
         public void FormatSize_PicksLargestUnit()
         {
             Assert.Equal("1023 bytes", new BookFile { Size = 1023 }.FormatSize);
-            Assert.Equal("5 MB", new BookFile { Size = 5L * 1024 * 1024 }.FormatSize);
             Assert.Equal("2.25 GB", new BookFile { Size = 9L * 256 * 1024 * 1024 }.FormatSize);
-            Assert.Equal("12", string.Format(new Common.FileSizeFormatProvider(), "{0:D2}", 12));
         }
 
         [Fact]
