@@ -278,12 +278,13 @@ namespace SoltaRia.AEM.Domain
             get { return isbn10; }
             set
             {
-                // The new ISBN10 is stored first, and ISBN13 is then recalculated from it whenever
-                // ISBN13 is empty or no longer matches. Writing the isbn13 field rather than the
-                // ISBN13 property keeps the ISBN13 setter from converting back and calling this
-                // setter again, so the notification for ISBN13 has to be raised by hand.
+                // The new ISBN10 is stored first, and when it passes the check ISBN13 is then
+                // recalculated from it whenever ISBN13 is empty or no longer matches. Writing the
+                // isbn13 field rather than the ISBN13 property keeps the ISBN13 setter from
+                // converting back and calling this setter again, so the notification for ISBN13
+                // has to be raised by hand.
                 SetProperty(ref isbn10, value);
-                if (string.IsNullOrEmpty(isbn13) || ISBN13 != ISBN.ConvertISBN10ToISBN13(value))
+                if (ISBN.CheckISBN10(value) && (string.IsNullOrEmpty(isbn13) || ISBN13 != ISBN.ConvertISBN10ToISBN13(value)))
                 {
                     isbn13 = ISBN.ConvertISBN10ToISBN13(value);
                     RaisePropertyChanged("ISBN13");
@@ -301,12 +302,12 @@ namespace SoltaRia.AEM.Domain
             get { return isbn13; }
             set
             {
-                // Mirror of the ISBN10 setter: ISBN10 is derived from the new value and written to
-                // its field, with its notification raised by hand, so the two setters never bounce
-                // between each other. Whatever ISBN.ConvertISBN13ToISBN10 returns for a value it
-                // cannot convert becomes the new ISBN10.
+                // Mirror of the ISBN10 setter: ISBN10 is derived from a new value that passes the
+                // check and written to its field, with its notification raised by hand, so the two
+                // setters never bounce between each other. A valid ISBN13 that has no ISBN10 form
+                // (a 979 number) leaves ISBN10 empty.
                 SetProperty(ref isbn13, value);
-                if (string.IsNullOrEmpty(isbn10) || isbn10 != ISBN.ConvertISBN13ToISBN10(value))
+                if (ISBN.CheckISBN13(value) && (string.IsNullOrEmpty(isbn10) || isbn10 != ISBN.ConvertISBN13ToISBN10(value)))
                 {
                     isbn10 = ISBN.ConvertISBN13ToISBN10(value);
                     RaisePropertyChanged("ISBN10");
@@ -697,7 +698,7 @@ namespace SoltaRia.AEM.Domain
             DateTime maxDate = new DateTime(9999, 12, 31);
             if (value < nullDate || value > maxDate)
             {
-                return new ValidationResult(String.Format(System.Globalization.CultureInfo.CurrentCulture, "ValueMustBeBetween", value, nullDate, maxDate));
+                return new ValidationResult(String.Format(System.Globalization.CultureInfo.CurrentCulture, SoltaRia.AEM.Resources.Strings.ValueMustBeBetween, value, nullDate, maxDate));
             }
             else
             {

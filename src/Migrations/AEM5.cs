@@ -2,7 +2,8 @@
  * Upgrades the book schema by adding three classification columns and moving each book's file
  * location, size and checksum into a new per-drive BookFile table. The old Book columns are then
  * dropped. The data copy has to run after BookFile exists and before its source columns are
- * dropped. Down removes only the new columns and table.
+ * dropped. Down removes the new columns, brings the old ones back with each book's moved file
+ * record, and drops the new table.
  */
 namespace SoltaRia.AEM.Domain.Migrations
 {
@@ -37,8 +38,8 @@ namespace SoltaRia.AEM.Domain.Migrations
                 .Index(t => t.BookId);
 
             // Each copied row reuses the book's id as its BookFileId, so a book gets at most one
-            // file record. Books without a location or drive are skipped. The true argument runs
-            // this statement outside the migration transaction.
+            // file record. Books without a location or drive are skipped. The statement runs in
+            // the migration transaction, so a later step that fails takes the copy back with it.
             Sql("INSERT INTO [BookFile] " +
                "([BookFileId] " + 
                ",[Path] " +
@@ -53,8 +54,7 @@ namespace SoltaRia.AEM.Domain.Migrations
                ",[DriveIdLocation] " + 
                ",[BookId] " +
                ",[MD5] FROM [Book] " +
-               "WHERE [Location] IS NOT NULL AND [DriveIdLocation] IS NOT NULL;"
- , true);
+               "WHERE [Location] IS NOT NULL AND [DriveIdLocation] IS NOT NULL;");
 
             // This has to run before DriveIdLocation is dropped, because SQL Server will not drop
             // a column while a constraint on it remains.
@@ -77,6 +77,21 @@ namespace SoltaRia.AEM.Domain.Migrations
             DropColumn("dbo.Book", "Dewey");
             DropColumn("dbo.Book", "LcCall");
             DropColumn("dbo.Book", "LCCN");
+            // The dropped book columns come back, and each book takes back the file record that
+            // Up made from it (the one whose BookFileId is the book's id) before BookFile goes.
+            AddColumn("dbo.Book", "Location", c => c.String());
+            AddColumn("dbo.Book", "MD5", c => c.String(maxLength: 32));
+            AddColumn("dbo.Book", "Size", c => c.Long());
+            AddColumn("dbo.Book", "Foreground", c => c.Int());
+            AddColumn("dbo.Book", "Background", c => c.Int());
+            AddColumn("dbo.Book", "Version", c => c.String(maxLength: 20));
+            AddColumn("dbo.Book", "DriveIdLocation", c => c.Guid());
+            AddForeignKey("dbo.Book", "DriveIdLocation", "dbo.Drive", "DriveId", name: "BookLocationDrive");
+            Sql("UPDATE [Book] SET " +
+                "[Location] = (SELECT [Path] FROM [BookFile] WHERE [BookFileId] = [Book].[BookId]) " +
+                ",[Size] = (SELECT [Size] FROM [BookFile] WHERE [BookFileId] = [Book].[BookId]) " +
+                ",[MD5] = (SELECT [MD5] FROM [BookFile] WHERE [BookFileId] = [Book].[BookId]) " +
+                ",[DriveIdLocation] = (SELECT [DriveId] FROM [BookFile] WHERE [BookFileId] = [Book].[BookId]);");
             DropForeignKey("dbo.BookFile", "BookId", "dbo.Book");
             DropForeignKey("dbo.BookFile", "DriveId", "dbo.Drive");
             DropIndex("dbo.BookFile", new[] { "BookId" });

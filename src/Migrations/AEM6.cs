@@ -51,6 +51,7 @@ namespace SoltaRia.AEM.Domain.Migrations
             DropColumn("dbo.Author", "Role");
             DropColumn("dbo.Author", "LastName");
             DropColumn("dbo.Author", "FirstName");
+            AlterColumn("dbo.Author", "Name", c => c.String(maxLength: 255));
         }
     }
 }

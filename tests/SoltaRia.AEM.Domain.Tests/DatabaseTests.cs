@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Infrastructure.Interception;
+using System.Data.Entity.Migrations;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -101,6 +105,63 @@ namespace SoltaRia.AEM.Domain.Tests
                 Assert.Equal(2, db.BookFiles.Count());
             }
             Assert.Equal(3, Query("SELECT * FROM [__MigrationHistory]").Count);
+        }
+
+        private class FailingColumnDrop : DbCommandInterceptor
+        {
+            public override void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
+            {
+                if (command.CommandText.Contains("DROP COLUMN [DriveIdLocation]"))
+                    throw new InvalidOperationException("The column cannot be dropped.");
+            }
+        }
+
+        private List<string> BookColumns()
+        {
+            return Query("SELECT name FROM pragma_table_info('Book')").Select(r => (string)r[0]).ToList();
+        }
+
+        [Fact]
+        public void Upgrade_FailingStepLeavesTheLibraryAsItWasAndCanBeRetried()
+        {
+            CreateOldLibrary();
+            var failure = new FailingColumnDrop();
+            DbInterception.Add(failure);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Open().Dispose());
+            }
+            finally
+            {
+                DbInterception.Remove(failure);
+            }
+            Assert.Empty(Query("SELECT name FROM sqlite_master WHERE name = 'BookFile'"));
+            Assert.DoesNotContain("LCCN", BookColumns());
+
+            using (var db = Open())
+                Assert.Equal(2, db.BookFiles.Count());
+        }
+
+        [Fact]
+        public void Downgrade_BeforeAEM5_PutsTheFilesBackIntoBook()
+        {
+            CreateOldLibrary();
+            Open().Dispose();
+            var configuration = new DbMigrationsConfiguration<BookLibraryEntities>
+            {
+                MigrationsAssembly = typeof(BookLibraryEntities).Assembly,
+                MigrationsNamespace = "SoltaRia.AEM.Domain.Migrations",
+                ContextKey = "SoltaRia.AEM.Domain.Migrations.Configuration",
+                TargetDatabase = new DbConnectionInfo("Data Source=" + path, SqlServerCompactConfiguration.ProviderName),
+            };
+            new DbMigrator(configuration).Update("Initial");
+
+            Assert.Contains("DriveIdLocation", BookColumns());
+            var row = Query("SELECT [Location], [Size], [MD5] FROM [Book] WHERE [Title] = 'The Hobbit'").Single();
+            Assert.Equal(new object[] { "books/hobbit.epub", 1234L, "0123456789abcdef0123456789abcdef" }, row);
+
+            using (var db = Open())
+                Assert.Equal("/media/usb/books/hobbit.epub", db.Books.Single(b => b.BookId == hobbitId).BookFiles.Single().BookLocation);
         }
 
         [Fact]

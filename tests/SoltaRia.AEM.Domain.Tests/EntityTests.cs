@@ -41,6 +41,11 @@ namespace SoltaRia.AEM.Domain.Tests
             Assert.Equal("080442957X", book.ISBN10);
             Assert.Contains("ISBN13", raised);
             Assert.Contains("ISBN10", raised);
+            book.ISBN13 = "978080";
+            Assert.Equal("080442957X", book.ISBN10);
+            book.ISBN13 = "9780804429573";
+            book.ISBN10 = "";
+            Assert.Equal("9780804429573", book.ISBN13);
 
             Assert.False(book.Validate(null, "Title"));
             Assert.True(book.HasErrors);
