@@ -91,7 +91,7 @@ namespace SoltaRia.AEM.Domain
                 if (isbn.StartsWith("978"))
                     return false;
 
-                int iSumControlNoser = 0;
+                int iCheckSum = 0;
                 int iNumber = 10;
                 char[] cISBN = isbn.ToCharArray();
 
@@ -101,40 +101,39 @@ namespace SoltaRia.AEM.Domain
                     if (!int.TryParse(cISBN[i].ToString(), out rez))
                         return false;
 
-                    iSumControlNoser += rez * iNumber;
+                    iCheckSum += rez * iNumber;
                     iNumber--;
                 }
 
-                int iNecessarySum = 11 - (iSumControlNoser % 11);
+                int iNecessarySum = 11 - (iCheckSum % 11);
 
                 //если цифрввой эквивалент символа х…х-8g8g8g8g9 цифра от 0 до 9, или буква х
-                int iWas;
+                int iCheckDigit;
                 // Latin X in either case and Cyrillic Х both count as 10; any other non-digit last
                 // character fails.
                 if (String.Compare(isbn.Substring(9, 1).ToUpper(), "X") == 0 || String.Compare(isbn.Substring(9, 1).ToUpper(), "Х") == 0)
-                    iWas = 10;
+                    iCheckDigit = 10;
                 else if (Char.IsDigit(Char.Parse(isbn.Substring(9, 1))))
-                    iWas = Convert.ToInt32(isbn.Substring(9, 1));
+                    iCheckDigit = Convert.ToInt32(isbn.Substring(9, 1));
                 else
                     return false;
 
 
                 //если  цифровой эквивалент последнего символа (control) = 0
                 //или любому из диапазона значений 1..9, или = «Ха» (Х)
-                if (iNecessarySum == 11 && iWas == 0)
+                if (iNecessarySum == 11 && iCheckDigit == 0)
                     return true;
 
                 // A sum already divisible by 11 gives 11, which only a 0 check digit satisfies
                 // (tested just above); otherwise the digit must equal the computed value exactly.
-                if (iWas == iNecessarySum)
+                if (iCheckDigit == iNecessarySum)
                     return true;
 
 
                 return false;
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                var msg = exp.Message;
                 return false;
             }
         }
@@ -167,7 +166,7 @@ namespace SoltaRia.AEM.Domain
                 if (!isbn13.StartsWith("978") && !isbn13.StartsWith("979"))
                     return false;
 
-                int iSumControlNoser = 0;
+                int iCheckSum = 0;
                 // i runs from 1 to 12 over character i - 1, so even i means the 2nd, 4th and later
                 // even positions, which get weight 3; the check digit is not summed.
                 for (int i = 1; i < bISBN13.Length; i++)
@@ -175,40 +174,39 @@ namespace SoltaRia.AEM.Domain
                     if (!Char.IsDigit(bISBN13[i - 1]))
                         return false;
 
-                    int baseM = Convert.ToInt32(bISBN13[i - 1].ToString());
+                    int iDigit = Convert.ToInt32(bISBN13[i - 1].ToString());
                     // сумме (без контрольной цифры) частного сложенного с остатоком
                     if (i % 2 == 0)
                     {
-                        iSumControlNoser += baseM * 3;
+                        iCheckSum += iDigit * 3;
                     }
                     else
                     {
-                        iSumControlNoser += baseM *1;
+                        iCheckSum += iDigit *1;
                     }
                 }
 
                 //вычислить контрол10
-                int iWas = Convert.ToInt32(isbn13.Substring(12, 1));
+                int iCheckDigit = Convert.ToInt32(isbn13.Substring(12, 1));
                 // A non-digit last character makes the conversion above throw, and the catch turns
                 // that into false.
-                int iNecessarySum = 10 - (iSumControlNoser % 10);
+                int iNecessarySum = 10 - (iCheckSum % 10);
 
 
                 //если цифровой эквивалент последнего символа (control) = 0 или любому
                 //из диапазона значений 1..9
-                if (iNecessarySum == 10 && iWas == 0)
+                if (iNecessarySum == 10 && iCheckDigit == 0)
                     return true;
 
-                if (iWas == iNecessarySum)
+                if (iCheckDigit == iNecessarySum)
                     return true;
 
 
                 return false;
 
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                var msg = exp.Message;
                 return false;
             }
         }
@@ -236,29 +234,29 @@ namespace SoltaRia.AEM.Domain
 
                 char[] bISBN13 = isbn13.ToCharArray();
 
-                int iSumControlNoser = 0;
+                int iCheckSum = 0;
 
                 for (int i = 1; i < bISBN13.Length + 1; i++)
                 {
-                    int baseM;
-                    if (int.TryParse(bISBN13[i - 1].ToString(), out baseM) == false)
+                    int iDigit;
+                    if (int.TryParse(bISBN13[i - 1].ToString(), out iDigit) == false)
                         return String.Empty;
 
                     // сумме (без контрольной цифры) частного сложенного с остатоком
                     if (i % 2 == 0)
                     {
-                        iSumControlNoser += baseM * 3;
+                        iCheckSum += iDigit * 3;
                     }
                     else
                     {
-                        iSumControlNoser += baseM * 1;
+                        iCheckSum += iDigit * 1;
                     }
                 }
 
                 //вычислить контрол10
-                int iNecessarySum = 10 - (iSumControlNoser % 10);
+                int iNecessarySum = 10 - (iCheckSum % 10);
                 // A sum ending in 0 would give 10, so the check digit becomes 0.
-                if (iSumControlNoser % 10 == 0)
+                if (iCheckSum % 10 == 0)
                 {
                     iNecessarySum = 0;
                 }
@@ -266,9 +264,8 @@ namespace SoltaRia.AEM.Domain
                 return (isbn13 + iNecessarySum);
 
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                var msg = exp.Message;
                 return string.Empty;
             }
         }
@@ -299,7 +296,7 @@ namespace SoltaRia.AEM.Domain
                 string isbn10 = isbn13.Substring(3, 9);
                 char[] bISBN10 = isbn10.ToCharArray();
 
-                int iSumControlNoser = 0;
+                int iCheckSum = 0;
                 int iNumber = 10;
 
                 for (int i = 0; i < bISBN10.Length; i++)
@@ -308,12 +305,12 @@ namespace SoltaRia.AEM.Domain
                         return String.Empty;
 
                     // сумме (без контрольной цифры) частного сложенного с остатоком
-                    iSumControlNoser += rez * iNumber;
+                    iCheckSum += rez * iNumber;
                     iNumber--;
                 }
 
                 //вычислить контрол10
-                var iNecessarySum = 11 - (iSumControlNoser % 11);
+                var iNecessarySum = 11 - (iCheckSum % 11);
                 // 11 - (sum mod 11) lies between 1 and 11: 10 is written as X, 11 as 0, and any
                 // other value as its digit.
                 switch (iNecessarySum)
@@ -332,9 +329,8 @@ namespace SoltaRia.AEM.Domain
                 return isbn10;
 
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                var msg = exp.Message;
                 return string.Empty;
             }
         }
@@ -369,7 +365,7 @@ namespace SoltaRia.AEM.Domain
             var txt = isOnlyDigit ? GetDigitFromString(text) : text;
 
             //если есть цифровой шаблон авторов и код магазина перед isbn
-            var patternDigitalInISBN = new Regex(@"(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?([0-9xXХ])");
+            var patternDigitalInISBN = new Regex(Constants.REGEX_ISBN10);
             // Finds ten characters (nine digits and a last digit or X), each optionally followed
             // by one hyphen or space. Hits must pass CheckISBN10 and are stored in ISBN-13 form.
             // Inside a written ISBN-13 the first ten digits start with 978 and are turned away
@@ -389,7 +385,7 @@ namespace SoltaRia.AEM.Domain
             }
 
             //если есть шаблон приближенный к цифровой вырезке isbn13
-            var patternDigitalIsbn13 = new Regex(@"(978[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?)");
+            var patternDigitalIsbn13 = new Regex(Constants.REGEX_ISBN13);
             // Matches 978 followed by ten more digits, each optionally separated by a hyphen or
             // space; 979 numbers are not searched for.
             if (patternDigitalIsbn13.IsMatch(txt))
