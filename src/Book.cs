@@ -320,7 +320,7 @@ namespace SoltaRia.AEM.Domain
 
         [Display(Name = "Format")]
         [StringLength(100, ErrorMessageResourceName = "FieldMaxLenght", ErrorMessageResourceType = typeof(SoltaRia.AEM.Resources.Strings))]
-        [global::System.ComponentModel.DataAnnotations.Schema.Column("Binding")]
+        [Column("Binding")]
         public string Format
         {
             get { return format; }
@@ -1054,12 +1054,12 @@ namespace SoltaRia.AEM.Domain
                 return string.Empty;
             StringBuilder cStr = new StringBuilder();
 
-            int cReactual = count;
+            int authorCount = count;
 
-            if (Authors.Count < cReactual)
-                cReactual = Authors.Count;
+            if (Authors.Count < authorCount)
+                authorCount = Authors.Count;
 
-            for (int i = 0; i < cReactual; i++)
+            for (int i = 0; i < authorCount; i++)
             {
                 if (Authors.ToArray()[i] == null)
                 {
@@ -1314,11 +1314,11 @@ namespace SoltaRia.AEM.Domain
             return retVal;
         }
 
-        public bool Validate(object value, string memeberName)
+        public bool Validate(object value, string memberName)
         {
             // Runs the base ValidateProperty on the given value for the named member and returns
             // its result.
-            return base.ValidateProperty(value, memeberName);
+            return base.ValidateProperty(value, memberName);
         }
 
         public override string ToString()

@@ -19,7 +19,7 @@ namespace SoltaRia.AEM.Domain
 	[Table("BookFile")]
 	public class BookFile : ValidatableModel, IFormattable, IItem
 	{
-		private Guid fileId;
+		private Guid bookFileId;
 		private string path;
 		private long? size;
 		private Guid driveId;
@@ -38,8 +38,8 @@ namespace SoltaRia.AEM.Domain
 
         public Guid BookFileId
 		{
-			get => fileId;
-            set => SetProperty(ref fileId, value);
+			get => bookFileId;
+            set => SetProperty(ref bookFileId, value);
         }
 
 		/// <summary>
@@ -244,8 +244,8 @@ namespace SoltaRia.AEM.Domain
             {
                 if (!String.IsNullOrEmpty(BookLocation))
                 {
-                    var BookLink = BookLocation.Replace(":", "|");
-                    return $"file:///{BookLink}";
+                    var bookLink = BookLocation.Replace(":", "|");
+                    return $"file:///{bookLink}";
                 }
                 else
                 {

@@ -42,8 +42,7 @@ using SoltaRia.AEM.Domain.Migrations;
                     // Path.ChangeExtension turns library.sdf into library.backup.sdf; the copy
                     // overwrites an older backup of the same name.
                     File.Copy(Database.Connection.DataSource, backupDataSource, true);
-                } catch (Exception Ex) {
-                    string Mesg = Ex.Message;
+                } catch (Exception) {
                 }
             }
 
